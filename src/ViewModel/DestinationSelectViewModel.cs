@@ -9,7 +9,7 @@ using TelveLin.Installer.Installer;
 using TelveLin.Installer.Model;
 using TelveLin.Installer.Utilities;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using System.IO;
 using System.Threading.Tasks;

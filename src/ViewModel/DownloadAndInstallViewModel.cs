@@ -3,7 +3,7 @@ using System.Windows.Input;
 using TelveLin.Installer.Installer;
 using TelveLin.Installer.Model;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 namespace TelveLin.Installer.ViewModel
 {

@@ -10,7 +10,7 @@ using System.Windows.Input;
 using TelveLin.Installer.Model;
 using TelveLin.Installer.Utilities;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 namespace TelveLin.Installer.ViewModel
 {

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 using TelveLin.Installer.Model;
 using TelveLin.Installer.Utilities;
