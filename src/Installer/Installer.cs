@@ -250,6 +250,7 @@ namespace TelveLin.Installer.Installer
                 {
                     _log.Info("Unzipping package '{0}'", e.Package.Name);
                     _syncLog();
+                    e.Package.UnzipAttempts++;
                 };
 
                 unzipQueue.PackageComplete += (object sender, InstallationPackageEventArgs e) =>
