@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TelveLin.Installer
+{
+	public partial class App : Application
+	{
+	}
+}
