@@ -130,7 +130,7 @@ namespace TelveLin.Installer.Model
 			{
 				streamWriter.Write(logText);
 			}
-			request.GetResponse();
+			request.GetResponse().Close();
 
 			lock (log)
 			{
@@ -148,7 +148,7 @@ namespace TelveLin.Installer.Model
 				Math.Max(0, Math.Min(100, percent))));
 			request.ReadWriteTimeout = 30000;
 			request.Method = "POST";
-			request.GetResponse();
+			request.GetResponse().Close();
 		}
 
 		public static void SetInstallationStatus(string serialNumber, string status)
@@ -160,7 +160,7 @@ namespace TelveLin.Installer.Model
 				status));
 			request.ReadWriteTimeout = 30000;
 			request.Method = "POST";
-			request.GetResponse();
+			request.GetResponse().Close();
 		}
 	}
 }

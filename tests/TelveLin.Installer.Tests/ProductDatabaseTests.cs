@@ -46,6 +46,14 @@ namespace TelveLin.Installer.Tests
 			string recorded = _registry.Recorded("SYNCS-AAAAA-BBBBB-CCCCC-DDDDD");
 			Assert.Contains("Installer launched", recorded);
 			Assert.Contains("Failed to download 'one.zip': timed out", recorded);
+
+			// Synced again and again, as during an installation, each post gives its connection back
+			for (int i = 0; i < 3; i++)
+			{
+				log.Info("Sync {0}", i);
+				ProductDatabase.SyncLog("SYNCS-AAAAA-BBBBB-CCCCC-DDDDD", log);
+			}
+			Assert.Contains("Sync 2", _registry.Recorded("SYNCS-AAAAA-BBBBB-CCCCC-DDDDD"));
 		}
 	}
 }

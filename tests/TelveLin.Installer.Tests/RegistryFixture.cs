@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Text;
 using System.Threading;
 using Ionic.Zip;
@@ -17,11 +16,6 @@ namespace TelveLin.Installer.Tests
 	{
 		public RegistryFixture()
 		{
-			// Mono keeps a connection busy until its response is disposed, and the installer leaves
-			// the empty responses of its posts to the collector; two connections a host, the
-			// default, would soon all be held.
-			ServicePointManager.DefaultConnectionLimit = 1000;
-
 			Folder = NewTempFolder();
 			Server = new RegistryServer(Folder, Resources.InstallationRegistryUrl + "/");
 			Server.Start();
