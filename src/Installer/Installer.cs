@@ -366,9 +366,14 @@ namespace TelveLin.Installer.Installer
             _task.ContinueOnUI((t) =>
             {
                 // Both flags are reset for every outcome, so the UI shows the installer as stopped
-                // whether it was cancelled, finished or failed.
-                Paused = true;
-                Running = false;
+                // whether it was cancelled, finished or failed. A run that Stop ended and Start
+                // replaced before this ran leaves them and the new run's task alone.
+                bool current = _task == null || _task == t;
+                if (current)
+                {
+                    Paused = true;
+                    Running = false;
+                }
 
                 switch (t.Status)
                 {
@@ -438,8 +443,11 @@ namespace TelveLin.Installer.Installer
                 }
 
                 // Clearing these lets Start run again after any outcome.
-                _task = null;
-                _cancellationTokenSource = null;
+                if (current)
+                {
+                    _task = null;
+                    _cancellationTokenSource = null;
+                }
             });
         }
 
