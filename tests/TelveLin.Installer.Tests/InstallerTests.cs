@@ -39,6 +39,8 @@ namespace TelveLin.Installer.Tests
 		{
 			_ui.Invoke(_installer.Start);
 			RegistryFixture.WaitFor(() => !_installer.Running);
+			// Then for the rest of the continuation that cleared Running, which raises Completed
+			_ui.Invoke(() => { });
 		}
 
 		private void WaitForStatus(string status)
@@ -70,7 +72,8 @@ namespace TelveLin.Installer.Tests
 				File.ReadAllLines(Path.Combine(_destination, "packages.txt")).OrderBy(name => name));
 			Assert.Empty(Directory.GetFiles(_destination, "*.zip").Concat(Directory.GetFiles(_destination, "*.part")));
 			WaitForStatus("installed");
-			Assert.Contains("Installation complete.", _registry.Recorded(_serialNumber));
+			// The log is synced apart from the status post, so it may arrive after it
+			RegistryFixture.WaitFor(() => _registry.Recorded(_serialNumber).Contains("Installation complete."));
 			Assert.Empty(_ui.Failures);
 		}
 
@@ -111,6 +114,24 @@ namespace TelveLin.Installer.Tests
 			Assert.True(_completed);
 			AssertExtracted("paused/a.txt");
 			WaitForStatus("installed");
+		}
+
+		[Fact]
+		public void StartRightAfterStop_IsNotEndedByTheStoppedRun()
+		{
+			Create(_registry.AddZip(_serialNumber + "-restarted.zip", "restarted/a.txt"));
+
+			// Started again before the stopped run's continuation has run on the UI thread
+			_ui.Invoke(() =>
+			{
+				_installer.Start();
+				_installer.Stop();
+				_installer.Start();
+			});
+
+			Assert.True(_ui.Invoke(() => _installer.Running));
+			RegistryFixture.WaitFor(() => _completed);
+			AssertExtracted("restarted/a.txt");
 		}
 
 		[Fact]
