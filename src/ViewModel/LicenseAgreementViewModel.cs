@@ -170,7 +170,8 @@ namespace TelveLin.Installer.ViewModel
                             {
                                 Parent.Thinking = false;
 
-                                // A cancelled task sets neither a document nor an error message.
+                                // A cancelled task sets neither a document nor an error message,
+                                // and one for a language no longer selected only caches its result.
                                 if (t.Status == TaskStatus.RanToCompletion)
                                 {
                                     _documents[url] = t.Result;
@@ -181,9 +182,10 @@ namespace TelveLin.Installer.ViewModel
                                         new TextRange(document.ContentStart, document.ContentEnd).Load(inputStream, DataFormats.Rtf);
                                     }
 
-                                    CurrentDocument = document;
+                                    if (_currentLanguage == value)
+                                        CurrentDocument = document;
                                 }
-                                else if (t.Status == TaskStatus.Faulted)
+                                else if (t.Status == TaskStatus.Faulted && _currentLanguage == value)
                                 {
                                     // Nothing is cached on failure, so selecting the language
                                     // again retries the download.
