@@ -177,9 +177,9 @@ namespace TelveLin.Installer.ViewModel
 
                     Parent.Log.Info("Destination path chosen: '{0}'", _destinationPath ?? "null");
 
-                    // If the root can't be resolved or queried (null path, bad path, drive not
-                    // ready), the exception is swallowed and IsEnoughSpace keeps its previous
-                    // value.
+                    // If the root can't be resolved or queried (null path, bad path, network
+                    // share, drive not ready), the exception is swallowed and IsEnoughSpace is
+                    // set, since the free space is unknown and StartInstallation could not show it.
                     try
                     {
                         DriveInfo drive = new DriveInfo(Directory.GetDirectoryRoot(_destinationPath));
@@ -188,7 +188,7 @@ namespace TelveLin.Installer.ViewModel
                         // which triggers the warning in StartInstallation.
                         IsEnoughSpace = Parent.ProductData.InstalledSize <= drive.AvailableFreeSpace;
                     }
-                    catch (Exception) { }
+                    catch (Exception) { IsEnoughSpace = true; }
 
                     RaisePropertyChanged(() => DestinationPath);
                 }
