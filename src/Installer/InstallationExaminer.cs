@@ -50,6 +50,8 @@ namespace TelveLin.Installer.Installer
 					}
 					else
 					{
+						// A short file is moved back to the .part name, where the download resumes after it
+						FileUtilities.TryRenameFile(unzippedPath, packagePath);
 						package.BytesDownloaded = unzippedPackageSize;
 					}
 
