@@ -29,14 +29,14 @@ namespace TelveLin.Installer.Model
 
 		public static string GetFilenameFromURL(string url)
 		{
-			int index = url.LastIndexOf('/');
-			url = url.Substring(index + 1);
-
-			index = url.IndexOf('?');
+			int index = url.IndexOf('?');
 			if (index >= 0)
 			{
 				url = url.Substring(0, index);
 			}
+
+			index = url.LastIndexOf('/');
+			url = url.Substring(index + 1);
 
 			return url;
 		}
