@@ -222,7 +222,7 @@ namespace TelveLin.Installer.Installer
                 {
                     _log.Info("Package {0} downloaded successfully", e.Package.Name);
                     UpdateOverallProgress(packages);
-                    DownloadProgressPermille = 1000;
+                    RunOnUI(() => { DownloadProgressPermille = 1000; });
                     // Unzipping is queued only after the whole package has arrived.
                     unzipQueue.Enqueue(e.Package);
                 };
