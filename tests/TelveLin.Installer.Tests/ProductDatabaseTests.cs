@@ -36,14 +36,15 @@ namespace TelveLin.Installer.Tests
 		[Fact]
 		public void SyncLog_SendsTheLinesAndEmptiesTheLog()
 		{
+			const string serialNumber = "SYNCS-AAAAA-BBBBB-CCCCC-DDDDD";
 			var log = new InstallLog();
 			log.Info("Installer launched");
 			log.Error("Failed to download '{0}': {1}", "one.zip", "timed out");
 
-			ProductDatabase.SyncLog("SYNCS-AAAAA-BBBBB-CCCCC-DDDDD", log);
+			ProductDatabase.SyncLog(serialNumber, log);
 
 			Assert.Empty(log.Messages);
-			string recorded = _registry.Recorded("SYNCS-AAAAA-BBBBB-CCCCC-DDDDD");
+			string recorded = _registry.Recorded(serialNumber);
 			Assert.Contains("Installer launched", recorded);
 			Assert.Contains("Failed to download 'one.zip': timed out", recorded);
 
@@ -51,9 +52,9 @@ namespace TelveLin.Installer.Tests
 			for (int i = 0; i < 3; i++)
 			{
 				log.Info("Sync {0}", i);
-				ProductDatabase.SyncLog("SYNCS-AAAAA-BBBBB-CCCCC-DDDDD", log);
+				ProductDatabase.SyncLog(serialNumber, log);
 			}
-			Assert.Contains("Sync 2", _registry.Recorded("SYNCS-AAAAA-BBBBB-CCCCC-DDDDD"));
+			Assert.Contains("Sync 2", _registry.Recorded(serialNumber));
 		}
 	}
 }
