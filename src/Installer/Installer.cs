@@ -734,23 +734,23 @@ namespace TelveLin.Installer.Installer
                 if (_downloadRateWindow.Count > 1)
                 {
                     var dt = _downloadRateWindow.Last.Item1 - _downloadRateWindow.First.Item1;
-                    var dduration = _downloadRateWindow.Last.Item2 - _downloadRateWindow.First.Item2;
+                    var dbytes = _downloadRateWindow.Last.Item2 - _downloadRateWindow.First.Item2;
                     // The factor 1000 with DownloadRate in bytes per second means Item1 is in
                     // milliseconds. For example, 5,000,000 bytes over 5000 ms gives 1,000,000
                     // bytes per second.
-                    DownloadRate = dt > 0 ? 1000.0 * dduration / dt : 0;
+                    DownloadRate = dt > 0 ? 1000.0 * dbytes / dt : 0;
                 }
 
                 if (_etaWindow.Count > 1)
                 {
                     var dt = _etaWindow.Last.Item1 - _etaWindow.First.Item1;
-                    var dduration = _etaWindow.Last.Item2 - _etaWindow.First.Item2;
+                    var dbytes = _etaWindow.Last.Item2 - _etaWindow.First.Item2;
                     // The one-minute window gives a steadier rate than the five-second window
                     // behind DownloadRate. For example, 600 MB remaining at 2 MB/s gives 300
                     // seconds. A zero rate shows as zero time remaining.
-                    var waterline = dt > 0 ? 1000.0 * dduration / dt : 0;
+                    var rate = dt > 0 ? 1000.0 * dbytes / dt : 0;
                     var remainingBytes = totalSize - downloaded;
-                    TimeRemaining = waterline > 0 ? TimeSpan.FromSeconds(remainingBytes / waterline) : TimeSpan.Zero;
+                    TimeRemaining = rate > 0 ? TimeSpan.FromSeconds(remainingBytes / rate) : TimeSpan.Zero;
                 }
 
                 DownloadProgressPermille = downloadProgress;
