@@ -81,7 +81,7 @@ namespace TelveLin.Installer.ViewModel
 
 									this.Parent.WizardSequence.GoToNextPage();
 
-									// Hack to force WOL to update its button's enabled state.
+									// Hack to force WPF to update its button's enabled state.
 									var selectedDrive = this.Parent.DestinationSelectViewModel.SelectedDrive;
 									this.Parent.DestinationSelectViewModel.SelectedDrive = null;
 									this.Parent.DestinationSelectViewModel.SelectedDrive = selectedDrive;
