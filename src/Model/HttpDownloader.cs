@@ -70,7 +70,7 @@ namespace TelveLin.Installer.Model
 					{
 						try
 						{
-							((IDisposable)response).Dispose();
+							response.Dispose();
 						}
 						catch (ObjectDisposedException)
 						{
