@@ -164,7 +164,7 @@ namespace TelveLin.Installer.Installer
             _syncLog();
 
             // Start a task to handle the installation.
-            _cancellationTokenSource = new System.Threading.CancellationTokenSource();
+            _cancellationTokenSource = new CancellationTokenSource();
             // The token is copied into a local because Stop and the continuation set the source
             // field to null while the task may still be using it.
             var cancellationToken = _cancellationTokenSource.Token;
